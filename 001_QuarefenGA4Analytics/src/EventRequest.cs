@@ -22,6 +22,11 @@ namespace Quarefen.GA4Analytics
         /// </summary>
         private static HttpClient HttpClient => httpClient ?? (httpClient = new HttpClient());
 
+        /// <summary>
+        /// Base address of the Measurement Protocol endpoint that Send posts to.
+        /// </summary>
+        public static string Endpoint { get; set; } = "https://www.google-analytics.com";
+
         public EventRequest() { }
 
         public EventRequest(string measurementId, string apiSecret, string userId, string clientId, Event evt)
@@ -78,7 +83,7 @@ namespace Quarefen.GA4Analytics
             // The debug endpoint validates the payload and returns messages instead of recording
             // the event.
             string endPoint = debug ? "/debug/mp/collect" : "/mp/collect";
-            string sendUrl = $"https://www.google-analytics.com{endPoint}?measurement_id={MeasurementId}&api_secret={ApiSecret}";
+            string sendUrl = $"{Endpoint}{endPoint}?measurement_id={MeasurementId}&api_secret={ApiSecret}";
             string payload = JsonConvert.SerializeObject(this);
             
             HttpRequestMessage request = new(HttpMethod.Post, sendUrl)
