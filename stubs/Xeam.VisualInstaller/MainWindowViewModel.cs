@@ -1,0 +1,405 @@
+// Stand-in for the installer host's window model (Xeam.VisualInstaller): joins the Burn engine's events, the bundle variables and the pages.
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Windows;
+using System.Windows.Interop;
+using System.Xml.Linq;
+using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
+using Xeam.VisualInstaller.Data;
+using Xeam.VisualInstaller.Localization;
+using Xeam.VisualInstaller.Status;
+using Xeam.VisualInstaller.Utilities;
+
+namespace Xeam.VisualInstaller
+{
+    /// <summary>
+    /// The host's settings for the pages: which pages run, in which order, per kind of run.
+    /// </summary>
+    public class BootstrapperModel
+    {
+        public BootstrapperModel(Logger logger)
+        {
+            Logger = logger;
+        }
+
+        public Logger Logger { get; }
+
+        public HostConfiguration Configuration { get; } = new HostConfiguration();
+
+        public class HostConfiguration
+        {
+            public UiConfiguration UI { get; } = new UiConfiguration();
+        }
+
+        public class UiConfiguration
+        {
+            public PagesConfiguration Pages { get; } = new PagesConfiguration();
+
+            /// <summary>
+            /// Page names in order, keyed by "Install", "Maintenance", "Layout" or "NewerVersion".
+            /// </summary>
+            public Dictionary<string, string[]> PageSequences { get; } = new Dictionary<string, string[]>();
+        }
+
+        public class PagesConfiguration
+        {
+            public InstallWelcomeConfiguration InstallWelcome { get; } = new InstallWelcomeConfiguration();
+        }
+
+        public class InstallWelcomeConfiguration
+        {
+            public bool ShowInstallDirSelection { get; set; } = true;
+        }
+    }
+
+    /// <summary>
+    /// Shows the pages of the current sequence one after another.
+    /// </summary>
+    public class PageStateMachine
+    {
+        private readonly MainWindowViewModel mainViewModel;
+        private readonly List<IBootstrapperPage> pages = new List<IBootstrapperPage>();
+        private string[] sequence = new string[0];
+        private IBootstrapperPage current;
+
+        public PageStateMachine(MainWindowViewModel mainViewModel)
+        {
+            this.mainViewModel = mainViewModel;
+        }
+
+        /// <summary>
+        /// Initializes a page the host imported and makes it available by name.
+        /// </summary>
+        public void Register(IBootstrapperPage page)
+        {
+            page.Initialize(mainViewModel);
+            page.LocalizedPageName = mainViewModel.LocalizationReader.GetString(page.LocalizedPageNameId);
+            pages.Add(page);
+        }
+
+        /// <summary>
+        /// Runs the given sequence from its first page that agrees to be shown.
+        /// </summary>
+        public void Start(string[] pageNames)
+        {
+            sequence = pageNames;
+            ShowFrom(0);
+        }
+
+        /// <summary>
+        /// Shows the named page; when it declines, the next page of the sequence is shown.
+        /// </summary>
+        public void SetPage(string pageName, string transition)
+        {
+            mainViewModel.Transition = transition;
+            IBootstrapperPage page = pages.FirstOrDefault(p => p.PageName == pageName);
+            if (page == null)
+            {
+                mainViewModel.Model.Logger.Log($"No page named {pageName}.", LogType.Error);
+            }
+            else if (page.OnBeforeShowPage())
+            {
+                Show(page);
+            }
+            else
+            {
+                ShowFrom(Array.IndexOf(sequence, pageName) + 1);
+            }
+        }
+
+        /// <summary>
+        /// Moves to the page after the current one in the sequence.
+        /// </summary>
+        public void NextPage()
+        {
+            ShowFrom(Array.IndexOf(sequence, current?.PageName) + 1);
+        }
+
+        /// <summary>
+        /// Runs the sequence without showing it; stops at the first page that returns false.
+        /// </summary>
+        public bool RunUnattended(string[] pageNames, bool silent)
+        {
+            sequence = pageNames;
+            foreach (IBootstrapperPage page in sequence.Select(n => pages.FirstOrDefault(p => p.PageName == n)).Where(p => p != null))
+            {
+                if (!(silent ? page.OnSilentInstall() : page.OnPassiveInstall()))
+                {
+                    return false;
+                }
+            }
+
+            return true;
+        }
+
+        private void ShowFrom(int index)
+        {
+            for (int i = Math.Max(index, 0); i < sequence.Length; i++)
+            {
+                IBootstrapperPage page = pages.FirstOrDefault(p => p.PageName == sequence[i]);
+                if (page != null && page.OnBeforeShowPage())
+                {
+                    Show(page);
+                    return;
+                }
+            }
+        }
+
+        private void Show(IBootstrapperPage page)
+        {
+            current = page;
+            mainViewModel.CurrentPage = page.Page;
+        }
+    }
+
+    /// <summary>
+    /// State of one setup run: engine, bundle variables, mode, packages, pages and cancel.
+    /// </summary>
+    public class MainWindowViewModel : INotifyPropertyChanged
+    {
+        private const string BundleDataFile = "BootstrapperApplicationData.xml";
+        private readonly Dictionary<string, string> bundleVariables = new Dictionary<string, string>();
+        private FrameworkElement currentPage;
+        private bool isInstalled;
+        private bool isNewerVersionInstalled;
+
+        public MainWindowViewModel(BootstrapperApplication bootstrapper, Window mainWindow, BootstrapperModel model)
+        {
+            Bootstrapper = bootstrapper;
+            MainWindow = mainWindow;
+            Model = model;
+            PageStateMachine = new PageStateMachine(this);
+            LoadPackages(Path.Combine(Path.GetDirectoryName(typeof(MainWindowViewModel).Assembly.Location), BundleDataFile));
+
+            Bootstrapper.DetectBegin += (s, e) => isInstalled = e.Installed;
+            Bootstrapper.DetectRelatedBundle += (s, e) => isNewerVersionInstalled |= e.Operation == RelatedOperation.Downgrade;
+            Bootstrapper.DetectPackageComplete += Bootstrapper_DetectPackageComplete;
+            Bootstrapper.DetectMsiFeature += (s, e) => FeatureModel.Features.Add(new FeatureItem(e.FeatureId, e.State == FeatureState.Local));
+            Bootstrapper.PlanMsiFeature += (s, e) => e.State = FeatureModel.IsSelected(e.FeatureId, e.State == FeatureState.Local) ? FeatureState.Local : FeatureState.Absent;
+            Bootstrapper.DetectComplete += (s, e) => MainWindow.Dispatcher.Invoke(Start);
+            Bootstrapper.PlanComplete += Bootstrapper_PlanComplete;
+            Bootstrapper.Progress += (s, e) => e.Result = Canceled ? Result.Cancel : e.Result;
+            Bootstrapper.Error += Bootstrapper_Error;
+            Bootstrapper.ApplyComplete += Bootstrapper_ApplyComplete;
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public BootstrapperApplication Bootstrapper { get; }
+
+        public BootstrapperModel Model { get; }
+
+        public Window MainWindow { get; }
+
+        public LocalizationReader LocalizationReader { get; } = new LocalizationReader();
+
+        public StatusInfo StatusInfo { get; } = new StatusInfo();
+
+        public PageStateMachine PageStateMachine { get; }
+
+        public FeatureModel FeatureModel { get; } = new FeatureModel();
+
+        public InstallationMode InstallationMode { get; set; }
+
+        public string Transition { get; set; } = "Normal";
+
+        public bool Canceled { get; private set; }
+
+        public bool IsFeatureSelectionEnabled => FeatureModel.Features.Count > 0;
+
+        /// <summary>
+        /// The page element shown in the window.
+        /// </summary>
+        public FrameworkElement CurrentPage
+        {
+            get
+            {
+                return currentPage;
+            }
+            set
+            {
+                currentPage = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(CurrentPage)));
+            }
+        }
+
+        private bool HasEngine => Bootstrapper.Engine != null;
+
+        /// <summary>
+        /// Picks the mode from the launch action and what detection found, then shows the pages
+        /// of that mode, or runs them unattended when the command asks for no UI.
+        /// </summary>
+        public void Start()
+        {
+            StatusInfo.BurnAction = HasEngine ? Bootstrapper.Command.Action : LaunchAction.Install;
+            string sequence;
+            if (StatusInfo.BurnAction == LaunchAction.Layout)
+            {
+                InstallationMode = InstallationMode.Layout;
+                sequence = "Layout";
+            }
+            else if (isNewerVersionInstalled)
+            {
+                sequence = "NewerVersion";
+            }
+            else if (isInstalled)
+            {
+                InstallationMode = StatusInfo.BurnAction == LaunchAction.Uninstall ? InstallationMode.Uninstall : InstallationMode.Maintenance;
+                sequence = "Maintenance";
+            }
+            else
+            {
+                InstallationMode = InstallationMode.Install;
+                sequence = "Install";
+            }
+
+            Model.Configuration.UI.PageSequences.TryGetValue(sequence, out string[] pageNames);
+            Display display = HasEngine ? Bootstrapper.Command.Display : Display.Full;
+            if (display == Display.None || display == Display.Embedded || display == Display.Passive)
+            {
+                if (PageStateMachine.RunUnattended(pageNames ?? new string[0], display != Display.Passive))
+                {
+                    PlanAction(StatusInfo.BurnAction);
+                }
+
+                return;
+            }
+
+            PageStateMachine.Start(pageNames ?? new string[0]);
+        }
+
+        /// <summary>
+        /// Asks the user to confirm when askUser is set; a confirmed cancel makes the engine stop at
+        /// its next progress report. Returns whether the run is canceled.
+        /// </summary>
+        public bool RequestCancel(bool askUser = true)
+        {
+            if (askUser && MessageBox.Show(MainWindow, LocalizationReader.GetString("CancelConfirmationText"), MainWindow.Title, MessageBoxButton.YesNo) != MessageBoxResult.Yes)
+            {
+                return false;
+            }
+
+            Canceled = true;
+            return true;
+        }
+
+        public string ReadVariableFromBundle(string name)
+        {
+            if (HasEngine && Bootstrapper.Engine.StringVariables.Contains(name))
+            {
+                return Bootstrapper.Engine.StringVariables[name];
+            }
+
+            return bundleVariables.TryGetValue(name, out string value) ? value : string.Empty;
+        }
+
+        /// <summary>
+        /// Stores the value in the table and, with an engine, in the bundle; a formatted value has
+        /// its [Variable] references resolved by the engine first.
+        /// </summary>
+        public void WriteVariableToBundle(string name, string value, bool formatted)
+        {
+            if (HasEngine)
+            {
+                Bootstrapper.Engine.StringVariables[name] = formatted ? Bootstrapper.Engine.FormatString(value) : value;
+            }
+
+            bundleVariables[name] = value;
+        }
+
+        /// <summary>
+        /// Asks the engine to plan the action (apply follows when planning completes) and shows the
+        /// progress page.
+        /// </summary>
+        public void PlanAction(LaunchAction action)
+        {
+            Model.Logger.Log($"Planning {action}.");
+            StatusInfo.BurnAction = action;
+            if (HasEngine)
+            {
+                Bootstrapper.Engine.Plan(action);
+            }
+
+            PageStateMachine.SetPage("Progress", Transition);
+        }
+
+        private void Bootstrapper_DetectPackageComplete(object sender, DetectPackageCompleteEventArgs e)
+        {
+            Package package = StatusInfo.GetPackageById(e.PackageId);
+            if (package == null)
+            {
+                package = new Package { PackageId = e.PackageId, DisplayName = e.PackageId };
+                StatusInfo.Packages.Add(package);
+            }
+
+            package.InitialState = e.State;
+        }
+
+        private void Bootstrapper_PlanComplete(object sender, PlanCompleteEventArgs e)
+        {
+            if (e.Status >= 0 && !Canceled)
+            {
+                MainWindow.Dispatcher.Invoke(() => Bootstrapper.Engine.Apply(new WindowInteropHelper(MainWindow).Handle));
+            }
+            else
+            {
+                Finish(e.Status, null);
+            }
+        }
+
+        private void Bootstrapper_Error(object sender, Microsoft.Tools.WindowsInstallerXml.Bootstrapper.ErrorEventArgs e)
+        {
+            Package package = StatusInfo.GetPackageById(e.PackageId);
+            if (package != null)
+            {
+                package.InstallResult.ErrorMessage = e.ErrorMessage;
+            }
+
+            StatusInfo.FinalResult.PackageId = e.PackageId;
+            e.Result = Canceled ? Result.Cancel : Result.None;
+        }
+
+        private void Bootstrapper_ApplyComplete(object sender, ApplyCompleteEventArgs e)
+        {
+            Finish(e.Status, StatusInfo.FinalResult.PackageId);
+        }
+
+        /// <summary>
+        /// Records the result and shows the finish page, or the error page on failure.
+        /// </summary>
+        private void Finish(int status, string packageId)
+        {
+            StatusInfo.FinalResult.ErrorCode = status;
+            StatusInfo.FinalResult.PackageId = packageId;
+            StatusInfo.FinalResult.Result = Canceled ? InstallationResult.Canceled : status >= 0 ? InstallationResult.Success : InstallationResult.Failed;
+            bool failed = StatusInfo.FinalResult.Result == InstallationResult.Failed;
+            MainWindow.Dispatcher.Invoke(() => PageStateMachine.SetPage(failed ? "FinishError" : "Finish", Transition));
+        }
+
+        /// <summary>
+        /// Reads package names and sizes from the bundle's data file beside the host, if there is one.
+        /// </summary>
+        private void LoadPackages(string dataFile)
+        {
+            if (!File.Exists(dataFile))
+            {
+                return;
+            }
+
+            foreach (XElement element in XDocument.Load(dataFile).Root.Elements().Where(x => x.Name.LocalName == "WixPackageProperties"))
+            {
+                var package = new Package
+                {
+                    PackageId = (string)element.Attribute("Package"),
+                    DisplayName = (string)element.Attribute("DisplayName"),
+                    PackageSize = (ulong?)element.Attribute("PackageSize") ?? 0
+                };
+                package.RequiredInstallSize.TotalMaxSize = (ulong?)element.Attribute("InstalledSize") ?? 0;
+                StatusInfo.Packages.Add(package);
+            }
+        }
+    }
+}
