@@ -93,7 +93,7 @@ namespace PdfExtraSetupApp.Ui
 
             // Recorded before returning, so later logic sees the error page as the page navigated
             // from.
-            MainWindow.NavigatedFrom = InstallerCommon.Ui.Enums.InstallatorPage.FinishErrorPage;
+            MainWindow.NavigatedFrom = InstallerCommon.Ui.Enums.InstallatorPage.Error;
 
             // Always true, so this page is never skipped.
             return true;

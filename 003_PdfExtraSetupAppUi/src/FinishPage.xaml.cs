@@ -160,7 +160,7 @@ namespace PdfExtraSetupApp.Ui
             var parentWindow = this.model.MainWindowViewModel.MainWindow as MainWindow;
 
             // After uninstall the main window is closed.
-            if (parentWindow != null && (MainWindow.NavigatedFrom != InstallerCommon.Ui.Enums.InstallatorPage.Finish) && !this.model.MainWindowViewModel.Canceled)
+            if (parentWindow != null && (MainWindow.NavigatedFrom != InstallerCommon.Ui.Enums.InstallatorPage.FinishPage) && !this.model.MainWindowViewModel.Canceled)
             {
                 // NavigatedFrom is static and set by ProgressPage. ProgressChange means a
                 // Maintenance-mode run, and ProgressInstall means any other mode.
@@ -195,7 +195,7 @@ namespace PdfExtraSetupApp.Ui
 
             // This is set even when the steps were skipped, so a later arrival here sees Finish as
             // the origin.
-            MainWindow.NavigatedFrom = InstallerCommon.Ui.Enums.InstallatorPage.Finish;
+            MainWindow.NavigatedFrom = InstallerCommon.Ui.Enums.InstallatorPage.FinishPage;
             return true;
         }
         #endregion Public Methods

@@ -188,7 +188,7 @@ namespace PdfExtraSetupApp.Ui
             }
 
             // Recorded even when the window is missing.
-            MainWindow.NavigatedFrom = InstallerCommon.Ui.Enums.InstallatorPage.InstallWelcome;
+            MainWindow.NavigatedFrom = InstallerCommon.Ui.Enums.InstallatorPage.InstallWelcomePage;
             return true;
         }
         #endregion Public Methods

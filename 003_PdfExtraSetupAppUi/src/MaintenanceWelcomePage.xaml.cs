@@ -147,7 +147,7 @@ namespace PdfExtraSetupApp.Ui
             }
 
             // Recorded before the visibility check, so it is set even when the page is skipped.
-            MainWindow.NavigatedFrom = InstallerCommon.Ui.Enums.InstallatorPage.Maintenance;
+            MainWindow.NavigatedFrom = InstallerCommon.Ui.Enums.InstallatorPage.MaintenancePage;
 
 
 

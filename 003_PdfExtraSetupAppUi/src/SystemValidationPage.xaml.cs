@@ -10,7 +10,6 @@ using System.Windows.Media.Animation;
 using Xeam.VisualInstaller;
 using Xeam.VisualInstaller.Localization;
 using Xeam.VisualInstaller.Status;
-using Xeam.VisualInstaller.Views;
 using ComponentModel = System.ComponentModel;
 
 namespace PdfExtraSetupApp.Ui

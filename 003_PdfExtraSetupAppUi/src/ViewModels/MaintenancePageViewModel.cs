@@ -16,7 +16,6 @@ using Xeam.VisualInstaller.Utilities;
 using Microsoft.Win32;
 using System;
 using Xeam.VisualInstaller.Localization;
-using Xeam.VisualInstaller.ProcessLauncher;
 
 namespace PdfExtraSetupApp.Ui.ViewModels
 {

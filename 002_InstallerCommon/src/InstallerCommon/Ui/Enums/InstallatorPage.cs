@@ -18,6 +18,16 @@ namespace InstallerCommon.Ui.Enums
         NewerVersion,
         Common,
         PdfExtraUpdateRequiredPage,
-        UpdateRequiredPage
+        UpdateRequiredPage,
+
+        /// <summary>
+        /// The progress page in any mode but Maintenance.
+        /// </summary>
+        ProgressInstall,
+
+        /// <summary>
+        /// The progress page of a change started from the maintenance page.
+        /// </summary>
+        ProgressChange
     }
 }
