@@ -100,7 +100,7 @@ namespace Xeam.VisualInstaller
             {
                 mainViewModel.Model.Logger.Log($"No page named {pageName}.", LogType.Error);
             }
-            else if (page.OnBeforeShowPage())
+            else if (Prepare(page))
             {
                 Show(page);
             }
@@ -140,12 +140,22 @@ namespace Xeam.VisualInstaller
             for (int i = Math.Max(index, 0); i < sequence.Length; i++)
             {
                 IBootstrapperPage page = pages.FirstOrDefault(p => p.PageName == sequence[i]);
-                if (page != null && page.OnBeforeShowPage())
+                if (page != null && Prepare(page))
                 {
                     Show(page);
                     return;
                 }
             }
+        }
+
+        /// <summary>
+        /// Initializes the page again, so it reads the state of the run as it is now, and asks it
+        /// whether it wants to be shown.
+        /// </summary>
+        private bool Prepare(IBootstrapperPage page)
+        {
+            page.Initialize(mainViewModel);
+            return page.OnBeforeShowPage();
         }
 
         private void Show(IBootstrapperPage page)
@@ -206,7 +216,7 @@ namespace Xeam.VisualInstaller
 
         public string Transition { get; set; } = "Normal";
 
-        public bool Canceled { get; private set; }
+        public bool Canceled { get; internal set; }
 
         public bool IsFeatureSelectionEnabled => FeatureModel.Features.Count > 0;
 

@@ -258,9 +258,13 @@ namespace Xeam.VisualInstaller
 
         protected override void Close()
         {
-            if (MainWindowViewModel.RequestCancel(false))
+            // The window asks for confirmation while closing; when the user keeps it open, the run
+            // goes on.
+            MainWindowViewModel.RequestCancel(false);
+            base.Close();
+            if (MainWindowViewModel.MainWindow.IsVisible)
             {
-                base.Close();
+                MainWindowViewModel.Canceled = false;
             }
         }
     }

@@ -26,7 +26,7 @@ namespace InstallerCommon.Ui.Enums
         ProgressInstall,
 
         /// <summary>
-        /// The progress page of a change started from the maintenance page.
+        /// The progress page in Maintenance mode.
         /// </summary>
         ProgressChange
     }
