@@ -44,7 +44,7 @@ namespace SetupHostExample
             var logger = new Logger(Path.Combine(Path.GetTempPath(), "SetupHostExample.log"));
             var model = new BootstrapperModel(logger);
             var sequences = model.Configuration.UI.PageSequences;
-            sequences["Install"] = new[] { "InstallWelcome", "Options", "FeatureSelection", "RunningDocuments", "Progress", "Finish" };
+            sequences["Install"] = new[] { "InstallWelcome", "FeatureSelection", "Options", "RunningDocuments", "Progress", "Finish" };
             sequences["Maintenance"] = new[] { "MaintenanceWelcome", "SystemValidation", "RunningDocuments", "Progress", "Finish" };
             sequences["Layout"] = new[] { "LayoutWelcome", "Progress", "Finish" };
             sequences["NewerVersion"] = new[] { "NewerVersionInstalled", "Finish" };

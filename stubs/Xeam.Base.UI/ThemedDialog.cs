@@ -2,6 +2,8 @@
 using System.Windows;
 using System.Windows.Media;
 
+[assembly: ThemeInfo(ResourceDictionaryLocation.None, ResourceDictionaryLocation.SourceAssembly)]
+
 namespace Xeam.Base.UI
 {
     /// <summary>
@@ -36,6 +38,15 @@ namespace Xeam.Base.UI
     /// </summary>
     public class ThemedDialog : Window
     {
+        /// <summary>
+        /// Takes its template (close button PART_CloseButton, content PART_ContentPresenter, look
+        /// states on PART_RootGrid) from Themes/Generic.xaml.
+        /// </summary>
+        static ThemedDialog()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(ThemedDialog), new FrameworkPropertyMetadata(typeof(ThemedDialog)));
+        }
+
         public ThemedDialog()
             : this(Theme.Default)
         {

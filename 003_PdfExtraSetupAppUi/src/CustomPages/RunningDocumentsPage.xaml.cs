@@ -46,16 +46,10 @@ namespace PdfExtraSetupApp.Ui.CustomPages
         }
 
         /// <summary>
-        /// Skipped once the progress page shows (an action is planned already); otherwise reads the
-        /// running programs and shows them.
+        /// Reads the running programs and shows them.
         /// </summary>
         public bool OnBeforeShowPage()
         {
-            if (model.MainWindowViewModel.CurrentPage is ProgressPage)
-            {
-                return false;
-            }
-
             model.Refresh();
             Xeam.VisualInstaller.MainWindow.NavigatedFrom = InstallerCommon.Ui.Enums.InstallatorPage.RunningDocuments;
             return true;

@@ -1,4 +1,3 @@
-using System.ComponentModel;
 using Xeam.VisualInstaller;
 using Xeam.VisualInstaller.Status;
 
@@ -11,21 +10,6 @@ namespace PdfExtraSetupApp.Ui.ViewModels
     {
         public ProgressPageCustomViewModel(MainWindowViewModel mainViewModel)
             : base(mainViewModel)
-        {
-            // The mode is chosen after the page is created, so the title follows each page change.
-            mainViewModel.PropertyChanged += MainViewModel_PropertyChanged;
-            UpdateTitle();
-        }
-
-        private void MainViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
-        {
-            if (e.PropertyName == nameof(MainWindowViewModel.CurrentPage))
-            {
-                UpdateTitle();
-            }
-        }
-
-        private void UpdateTitle()
         {
             switch (InstallationMode)
             {

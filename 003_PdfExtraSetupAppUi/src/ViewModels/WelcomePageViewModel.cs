@@ -3,14 +3,12 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Threading;
-using System.Windows.Input;
-using Xeam.Base.MVVM;
 using Xeam.VisualInstaller;
 
 namespace PdfExtraSetupApp.Ui.ViewModels
 {
     /// <summary>
-    /// Install welcome: the setup language, the licence checkbox and the way on to the options page.
+    /// Install welcome: the setup language and the licence checkbox.
     /// </summary>
     public class WelcomePageViewModel : InstallWelcomePageViewModel
     {
@@ -32,7 +30,6 @@ namespace PdfExtraSetupApp.Ui.ViewModels
             selectedLanguage = Languages.FirstOrDefault(l => l.Name == current.Name)
                 ?? Languages.FirstOrDefault(l => l.TwoLetterISOLanguageName == current.TwoLetterISOLanguageName)
                 ?? Languages[0];
-            ShowOptionsCommand = new RelayCommand(p => MainWindowViewModel.PageStateMachine.SetPage("Options", "Normal"));
             InitStrings();
         }
 
@@ -85,11 +82,6 @@ namespace PdfExtraSetupApp.Ui.ViewModels
                 SetValue(() => AcceptLicenseChecked, value);
             }
         }
-
-        /// <summary>
-        /// Shows the options page.
-        /// </summary>
-        public ICommand ShowOptionsCommand { get; }
 
         private void InitStrings()
         {

@@ -32,11 +32,6 @@ namespace InstallerCommon.Ui.Resources
         public const string FinishErrorPage_Title = nameof(FinishErrorPage_Title);
 
         /// <summary>
-        /// Error page text for a failure known only by its code; {0} is the system's description, {1} the code.
-        /// </summary>
-        public const string FinishErrorPage_ErrorCode = nameof(FinishErrorPage_ErrorCode);
-
-        /// <summary>
         /// Button texts of the message box.
         /// </summary>
         public const string MessageBox_OK = nameof(MessageBox_OK);
