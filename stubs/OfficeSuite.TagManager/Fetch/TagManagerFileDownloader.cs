@@ -5,16 +5,14 @@ using System.Net.Http;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 
 namespace OfficeSuite.TagManager.MsTagManager.Fetch
 {
     /// <summary>
     /// Downloads a tag manager container.
     /// URL scheme (the stand-in's own): <c>GET {domain}/containers/{containerId}.json</c>, with
-    /// <c>?version={n}</c> appended when the configured version is not negative. A 2xx answer whose body is a
-    /// JSON object is the container; it is written to <see cref="DownloaderConfiguration.JsonFileName"/> while
+    /// <c>?version={n}</c> appended when the configured version is not negative. The body of a 2xx answer is the
+    /// container; it is written to <see cref="DownloaderConfiguration.JsonFileName"/> while
     /// the lock file is held. Any other answer throws, leaving the file unwritten. Only the JSON file is
     /// written: the stand-in's containers carry no script and it keeps no metadata, so no other file is left
     /// behind for the caller to delete.
@@ -63,9 +61,7 @@ namespace OfficeSuite.TagManager.MsTagManager.Fetch
                     }
                 }
 
-                EnsureContainer(url, body);
-
-                using (await ContainerFileLock.AcquireAsync(config.LockFile, LockTimeout, timeout.Token).ConfigureAwait(false))
+                using (ContainerFileLock.Acquire(config.LockFile, LockTimeout))
                 {
                     File.WriteAllText(config.JsonFileName, body, new UTF8Encoding(false));
                 }
@@ -83,29 +79,6 @@ namespace OfficeSuite.TagManager.MsTagManager.Fetch
             }
 
             return url;
-        }
-
-        /// <summary>
-        /// Throws unless <paramref name="body"/> is a JSON object, so a wrong answer never lands in the container file.
-        /// </summary>
-        private void EnsureContainer(string url, string body)
-        {
-            JToken token;
-            try
-            {
-                token = JToken.Parse(body);
-            }
-            catch (JsonException e)
-            {
-                logger?.LogError($"Tag manager container from {url} is not JSON: {e.Message}");
-                throw new InvalidDataException($"Tag manager container from {url} is not JSON.", e);
-            }
-
-            if (token.Type != JTokenType.Object)
-            {
-                logger?.LogError($"Tag manager container from {url} is a JSON {token.Type}, not an object");
-                throw new InvalidDataException($"Tag manager container from {url} is not a JSON object.");
-            }
         }
     }
 }

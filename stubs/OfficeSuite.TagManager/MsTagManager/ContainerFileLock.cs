@@ -2,7 +2,6 @@
 using System;
 using System.IO;
 using System.Threading;
-using System.Threading.Tasks;
 
 namespace OfficeSuite.TagManager.MsTagManager
 {
@@ -17,24 +16,6 @@ namespace OfficeSuite.TagManager.MsTagManager
         /// <summary>
         /// Opens <paramref name="lockFile"/> exclusively, waiting while another holder has it, for at most
         /// <paramref name="timeout"/>.
-        /// </summary>
-        public static async Task<IDisposable> AcquireAsync(string lockFile, TimeSpan timeout, CancellationToken ct)
-        {
-            DateTime deadline = DateTime.UtcNow + timeout;
-            while (true)
-            {
-                ct.ThrowIfCancellationRequested();
-                if (TryOpen(lockFile, deadline, out FileStream stream))
-                {
-                    return stream;
-                }
-
-                await Task.Delay(RetryDelayMilliseconds, ct).ConfigureAwait(false);
-            }
-        }
-
-        /// <summary>
-        /// Blocking form of <see cref="AcquireAsync"/>.
         /// </summary>
         public static IDisposable Acquire(string lockFile, TimeSpan timeout)
         {

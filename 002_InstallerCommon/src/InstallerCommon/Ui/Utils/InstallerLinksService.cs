@@ -1,6 +1,5 @@
 using System;
-using System.IO;
-using System.Net;
+using System.Net.Http;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xeam.VisualInstaller.Utilities;
@@ -20,7 +19,7 @@ namespace InstallerCommon.Ui.Utils
         /// </summary>
         public const string DefaultAccountDashboard = "https://account.quarefen.example/dashboard";
 
-        private static readonly TimeSpan RequestTimeout = TimeSpan.FromSeconds(10);
+        private static readonly HttpClient Client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
 
         private readonly Logger logger;
         private readonly string appId;
@@ -47,7 +46,7 @@ namespace InstallerCommon.Ui.Utils
                 + $"&appVersion={Uri.EscapeDataString(appVersion ?? string.Empty)}&lang={Uri.EscapeDataString(language ?? string.Empty)}";
             try
             {
-                accountDashboard = ValidLink((string)JObject.Parse(await GetStringAsync(url).ConfigureAwait(false))["accountDashboard"]);
+                accountDashboard = ValidLink((string)JObject.Parse(await Client.GetStringAsync(url).ConfigureAwait(false))["accountDashboard"]);
                 if (accountDashboard == null)
                 {
                     logger?.Log($"Links server {url} named no usable account dashboard.", LogType.Warning);
@@ -65,30 +64,6 @@ namespace InstallerCommon.Ui.Utils
             }
 
             return new InstallerLinks(accountDashboard);
-        }
-
-        /// <summary>
-        /// GETs <paramref name="url"/> and gives the body; a status other than 2xx throws a WebException, no answer
-        /// within the request timeout a TimeoutException.
-        /// </summary>
-        private static async Task<string> GetStringAsync(string url)
-        {
-            var request = (HttpWebRequest)WebRequest.Create(url);
-            request.Method = "GET";
-            request.Accept = "application/json";
-            Task<WebResponse> responseTask = request.GetResponseAsync();
-            if (await Task.WhenAny(responseTask, Task.Delay(RequestTimeout)).ConfigureAwait(false) != responseTask)
-            {
-                request.Abort();
-                _ = responseTask.ContinueWith(t => t.Exception, TaskContinuationOptions.OnlyOnFaulted);
-                throw new TimeoutException($"No answer within {RequestTimeout.TotalSeconds} s.");
-            }
-
-            using (WebResponse response = await responseTask.ConfigureAwait(false))
-            using (var reader = new StreamReader(response.GetResponseStream()))
-            {
-                return await reader.ReadToEndAsync().ConfigureAwait(false);
-            }
         }
 
         /// <summary>
