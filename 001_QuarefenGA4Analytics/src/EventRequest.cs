@@ -51,10 +51,10 @@ namespace Quarefen.GA4Analytics
         public string MeasurementId { get; set; } = string.Empty;
         
         /// <summary>
-        /// Private, so Json.NET does not serialize it; requests read back from the offline file
-        /// come back with an empty secret.
+        /// Not public, so Json.NET leaves it out of the JSON body; the offline file keeps it beside
+        /// each saved request.
         /// </summary>
-        private string ApiSecret { get; set; } = string.Empty;
+        internal string ApiSecret { get; set; } = string.Empty;
         
         [JsonProperty("client_id")]
         public string ClientId { get; set; } = string.Empty;

@@ -348,7 +348,7 @@ namespace Quarefen.GA4Analytics
             IEnumerable<EventRequest> events = this.LoadEvents().Append(er);
             try
             {
-                File.WriteAllText(this.eventsPath, JsonConvert.SerializeObject(events));
+                File.WriteAllText(this.eventsPath, JsonConvert.SerializeObject(events.Select(e => new SavedRequest { MeasurementId = e.MeasurementId, ApiSecret = e.ApiSecret, Request = e })));
             }
             catch (Exception e)
             {
@@ -363,7 +363,13 @@ namespace Quarefen.GA4Analytics
                 if (File.Exists(this.eventsPath))
                 {
                     // A file containing the JSON literal null gives an empty list.
-                    return JsonConvert.DeserializeObject<IEnumerable<EventRequest>>(File.ReadAllText(this.eventsPath)) ?? Array.Empty<EventRequest>();
+                    IEnumerable<SavedRequest> saved = JsonConvert.DeserializeObject<IEnumerable<SavedRequest>>(File.ReadAllText(this.eventsPath)) ?? Array.Empty<SavedRequest>();
+                    return saved.Select(s =>
+                    {
+                        s.Request.MeasurementId = s.MeasurementId;
+                        s.Request.ApiSecret = s.ApiSecret;
+                        return s.Request;
+                    }).ToList();
                 }
             }
             catch (Exception e)
@@ -376,6 +382,19 @@ namespace Quarefen.GA4Analytics
         private void Post(EventRequest er)
         {
             eventsQueue.Add(er);
+        }
+
+        /// <summary>
+        /// A request as the offline file keeps it: the URL's measurement id and secret beside the
+        /// JSON body, which carries neither.
+        /// </summary>
+        private class SavedRequest
+        {
+            public string MeasurementId { get; set; }
+
+            public string ApiSecret { get; set; }
+
+            public EventRequest Request { get; set; }
         }
     }
 }

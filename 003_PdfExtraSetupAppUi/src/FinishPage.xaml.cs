@@ -181,9 +181,9 @@ namespace PdfExtraSetupApp.Ui
 
                     case InstallerCommon.Ui.Enums.InstallatorPage.ProgressInstall:
                         {
-                            // The auto-updater starts only after a Layout-mode install where no
-                            // older version was found.
-                            if (this.model.InstallationMode == InstallationMode.Layout && !parentWindow.IsOldVersionInstalled)
+                            // The auto-updater starts only after an install where no older
+                            // version was found.
+                            if (this.model.InstallationMode == InstallationMode.Install && !parentWindow.IsOldVersionInstalled)
                             {
                                 this.model.StartAutoUpdater();
                             }

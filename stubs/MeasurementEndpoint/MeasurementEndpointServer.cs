@@ -14,7 +14,7 @@ namespace MeasurementEndpoint
 {
     /// <summary>
     /// An HttpListener on a loopback prefix such as "http://127.0.0.1:8787/". Tests start it in
-    /// process and read Bodies; the program runs it until stopped.
+    /// process and read Received; the program runs it until stopped.
     /// </summary>
     public sealed class MeasurementEndpointServer : IDisposable
     {
@@ -32,9 +32,9 @@ namespace MeasurementEndpoint
         }
 
         /// <summary>
-        /// Bodies that arrived at /mp/collect, in order.
+        /// Requests that arrived at /mp/collect, in order: the URL's query and the body.
         /// </summary>
-        public ConcurrentQueue<string> Bodies { get; } = new();
+        public ConcurrentQueue<(string Query, string Body)> Received { get; } = new();
 
         public void Start()
         {
@@ -88,7 +88,7 @@ namespace MeasurementEndpoint
             }
             if (path == "/mp/collect")
             {
-                Bodies.Enqueue(body);
+                Received.Enqueue((ctx.Request.Url.Query, body));
                 response.StatusCode = 204;
                 return;
             }

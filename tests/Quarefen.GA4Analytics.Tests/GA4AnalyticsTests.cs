@@ -90,7 +90,7 @@ namespace Quarefen.GA4Analytics.Tests
 
             Assert.True(released.TryTake(out string log, 10000));
             Assert.StartsWith($"Sent event request for client: {clientId}", log);
-            JObject body = JObject.Parse(endpoint.Server.Bodies.Single(b => b.Contains(clientId)));
+            JObject body = JObject.Parse(endpoint.Server.Received.Single(r => r.Body.Contains(clientId)).Body);
             Assert.Equal("file_open", (string)body["events"][0]["name"]);
             Assert.Equal("menu", (string)body["events"][0]["params"]["source"]);
             Assert.Equal("free", (string)body["user_properties"]["plan"]["value"]);
@@ -145,7 +145,11 @@ namespace Quarefen.GA4Analytics.Tests
             new GA4AnalyticsImpl(folder);
 
             Assert.False(File.Exists(saved));
-            Assert.True(SpinWait.SpinUntil(() => endpoint.Server.Bodies.Any(b => b.Contains(name)), 10000));
+            Assert.True(SpinWait.SpinUntil(() => endpoint.Server.Received.Any(r => r.Body.Contains(name)), 10000));
+            (string query, string body) = endpoint.Server.Received.Single(r => r.Body.Contains(name));
+            Assert.Equal("?measurement_id=G-EXAMPLE&api_secret=example-secret", query);
+            Assert.DoesNotContain("example-secret", body);
+            Assert.DoesNotContain("G-EXAMPLE", body);
         }
 
         [Theory]

@@ -12,8 +12,6 @@ namespace PdfExtraSetupApp.Ui.CustomPages
     [Export(typeof(IBootstrapperPage))]
     public partial class OptionsPage : UserControl, IBootstrapperPage
     {
-        private MainWindowViewModel mainViewModel;
-
         public OptionsPage()
         {
             InitializeComponent();
@@ -30,28 +28,16 @@ namespace PdfExtraSetupApp.Ui.CustomPages
         public FrameworkElement Page => this;
 
         /// <summary>
-        /// The options model the install welcome page shares (InstallWelcomePage.OptionsPageInit),
-        /// so that its licence checkbox reaches Install; made here when that page has not made it.
+        /// The options model the install welcome page builds and shares (InstallWelcomePage.OptionsPageInit),
+        /// so that its licence checkbox reaches Install.
         /// </summary>
-        private OptionsPageViewModel Model
-        {
-            get
-            {
-                if (InstallWelcomePage.OptionsPageInit == null)
-                {
-                    InstallWelcomePage.OptionsPageInit = new OptionsPageViewModel(mainViewModel);
-                }
+        private OptionsPageViewModel Model => InstallWelcomePage.OptionsPageInit;
 
-                return InstallWelcomePage.OptionsPageInit;
-            }
-        }
-
+        /// <summary>
+        /// Nothing to build: the page shows the install welcome page's options model.
+        /// </summary>
         public void Initialize(MainWindowViewModel mainViewModel)
         {
-            this.mainViewModel = mainViewModel;
-
-            // Bound again before each showing, since the welcome page may replace the shared model.
-            DataContext = InstallWelcomePage.OptionsPageInit;
         }
 
         public bool OnSilentInstall()

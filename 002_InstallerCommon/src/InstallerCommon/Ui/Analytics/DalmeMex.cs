@@ -175,7 +175,9 @@ namespace InstallerCommon.Ui.Analytics
             manufacturer = Utils.DeviceInfo.GetManufacturer(logger);
             model = Utils.DeviceInfo.GetModel(logger);
             applicationId = applicationIdValue;
-            ga4AnalyticsLib = new GA4AnalyticsImpl(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "QuareFen"), new UIApplicationActivation());
+            // The library keeps its session and offline files in this folder, so it must exist first.
+            string analyticsFolder = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "QuareFen")).FullName;
+            ga4AnalyticsLib = new GA4AnalyticsImpl(analyticsFolder, new UIApplicationActivation());
             // Library log output is routed to the installer logger; errors become FatalError
             // entries and release messages become warnings.
             ga4AnalyticsLib.LogWriteError += (s, e) => logger.Log(e.Item2, LogType.FatalError);

@@ -6,8 +6,8 @@ using Xeam.Base.UI;
 namespace InstallerCommon.Ui.Dialogs
 {
     /// <summary>
-    /// Tells a subscriber that uninstalling keeps the subscription running, and offers to uninstall anyway or
-    /// to manage the subscription. Shows a <see cref="SubscriptionInfoDialogViewModel"/> and closes itself when
+    /// Tells the user that uninstalling keeps a subscription running, and offers to uninstall or to manage the
+    /// subscription. Shows a <see cref="SubscriptionInfoDialogViewModel"/> and closes itself when
     /// the model asks to (PerformClose).
     /// </summary>
     internal partial class SubscriptionInfoDialog : ThemedDialog

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Microsoft.Win32;
 
 namespace InstallerCommon.Ui.Utils
@@ -18,21 +19,20 @@ namespace InstallerCommon.Ui.Utils
         private const string OldBundleUpgradeCode = "{D788C626-657B-4957-9701-4B4F4CCC123C}";
 
         /// <summary>
-        /// True when an uninstall entry (per machine in either registry view, or per user) is named "PDF Extra"
-        /// and lists the old bundle upgrade code.
+        /// True when a per-machine uninstall entry (32-bit registry view first, then 64-bit) is named "PDF Extra"
+        /// and the first entry of its BundleUpgradeCode multi-string is the old bundle upgrade code, read as the
+        /// setup's BundleHelper reads it when it removes the old bundle.
         /// </summary>
         public bool Detect()
         {
-            return HasOldEntry(RegistryHive.LocalMachine, RegistryView.Registry32)
-                || HasOldEntry(RegistryHive.LocalMachine, RegistryView.Registry64)
-                || HasOldEntry(RegistryHive.CurrentUser, RegistryView.Default);
+            return HasOldEntry(RegistryView.Registry32) || HasOldEntry(RegistryView.Registry64);
         }
 
-        private static bool HasOldEntry(RegistryHive hive, RegistryView view)
+        private static bool HasOldEntry(RegistryView view)
         {
             try
             {
-                using (RegistryKey baseKey = RegistryKey.OpenBaseKey(hive, view))
+                using (RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, view))
                 using (RegistryKey uninstall = baseKey.OpenSubKey(UninstallKey, false))
                 {
                     if (uninstall == null)
@@ -46,7 +46,7 @@ namespace InstallerCommon.Ui.Utils
                         {
                             if (entry != null
                                 && string.Equals(entry.GetValue("DisplayName") as string, OldDisplayName, StringComparison.Ordinal)
-                                && ListsOldUpgradeCode(entry.GetValue("BundleUpgradeCode")))
+                                && (entry.GetValue("BundleUpgradeCode") as string[])?.FirstOrDefault() == OldBundleUpgradeCode)
                             {
                                 return true;
                             }
@@ -57,23 +57,6 @@ namespace InstallerCommon.Ui.Utils
             catch (Exception e) when (e is System.Security.SecurityException || e is UnauthorizedAccessException || e is System.IO.IOException)
             {
                 // An unreadable part of the registry is treated as holding no old entry.
-            }
-
-            return false;
-        }
-
-        /// <summary>
-        /// BundleUpgradeCode is a multi-string; a plain string is accepted too.
-        /// </summary>
-        private static bool ListsOldUpgradeCode(object value)
-        {
-            string[] codes = value as string[] ?? (value is string single ? new[] { single } : new string[0]);
-            foreach (string code in codes)
-            {
-                if (string.Equals(code?.Trim(), OldBundleUpgradeCode, StringComparison.OrdinalIgnoreCase))
-                {
-                    return true;
-                }
             }
 
             return false;
