@@ -44,7 +44,7 @@ namespace SetupHostExample
             var logger = new Logger(Path.Combine(Path.GetTempPath(), "SetupHostExample.log"));
             var model = new BootstrapperModel(logger);
             var sequences = model.Configuration.UI.PageSequences;
-            sequences["Install"] = new[] { "InstallWelcome", "FeatureSelection", "Options", "RunningDocuments", "Progress", "Finish" };
+            sequences["Install"] = new[] { "InstallWelcome", "FeatureSelection", "PathSelection", "Options", "RunningDocuments", "Progress", "Finish" };
             sequences["Maintenance"] = new[] { "MaintenanceWelcome", "SystemValidation", "RunningDocuments", "Progress", "Finish" };
             sequences["Layout"] = new[] { "LayoutWelcome", "Progress", "Finish" };
             sequences["NewerVersion"] = new[] { "NewerVersionInstalled", "Finish" };
@@ -60,6 +60,7 @@ namespace SetupHostExample
             }
 
             // The window wires itself to the engine, analytics and language when it gets its model.
+            // The pages are initialized when detection is done, before each is first shown.
             mainWindow.Window.DataContext = mainViewModel;
             foreach (IBootstrapperPage page in container.GetExportedValues<IBootstrapperPage>())
             {
@@ -76,7 +77,19 @@ namespace SetupHostExample
                 Engine.Detect();
             }
 
-            app.Run(mainWindow.Window);
+            // Without UI (Display None or Embedded) no window is shown; the dispatcher runs until the
+            // engine's ApplyComplete ends it.
+            if (Engine != null && (Command.Display == Display.None || Command.Display == Display.Embedded))
+            {
+                app.Run();
+            }
+            else
+            {
+                app.Run(mainWindow.Window);
+            }
+
+            // A window closed during an apply leaves the engine to finish (or roll back) first.
+            mainViewModel.WaitForApplyComplete();
             Engine?.Quit(mainViewModel.StatusInfo.FinalResult.ErrorCode);
         }
     }

@@ -25,9 +25,8 @@ namespace Xeam.Base.UI.Controls
         public TwoModeSelectionTreeControl()
         {
             SetBinding(ItemsSourceProperty, new Binding("Features"));
-            ItemTemplate = new HierarchicalDataTemplate
+            ItemTemplate = new DataTemplate
             {
-                ItemsSource = new Binding("Children"),
                 VisualTree = CreateCheckBox()
             };
         }

@@ -1,5 +1,6 @@
-// Stand-in for the installer host's themed window (Xeam.Base.UI): a plain Window that applies a base theme and accent colours.
+// Stand-in for the installer host's themed window (Xeam.Base.UI): a plain light Window with the host's template.
 using System.Windows;
+using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 
 [assembly: ThemeInfo(ResourceDictionaryLocation.None, ResourceDictionaryLocation.SourceAssembly)]
@@ -15,12 +16,11 @@ namespace Xeam.Base.UI
     }
 
     /// <summary>
-    /// Light or dark background for a theme.
+    /// Background of a theme; the stand-in has the light one.
     /// </summary>
     public enum ThemeBase
     {
-        Light,
-        Dark
+        Light
     }
 
     /// <summary>
@@ -34,7 +34,7 @@ namespace Xeam.Base.UI
     }
 
     /// <summary>
-    /// Window whose background and accent brushes follow the theme set on it.
+    /// Window with the host's template and light look; the template's close button closes a dialog.
     /// </summary>
     public class ThemedDialog : Window
     {
@@ -58,15 +58,31 @@ namespace Xeam.Base.UI
         }
 
         /// <summary>
-        /// Sets the background from the base and puts the accent colours in the window's resources
-        /// as "AccentBrush" and "AccentContrastBrush".
+        /// Gives the window the light look, whatever the theme and accent colours.
         /// </summary>
         public void SetTheme(Theme theme, ThemeBase themeBase, Color? accentColor, Color? accentContrastColor)
         {
-            Background = themeBase == ThemeBase.Dark ? Brushes.Black : Brushes.White;
-            Foreground = themeBase == ThemeBase.Dark ? Brushes.White : Brushes.Black;
-            Resources["AccentBrush"] = new SolidColorBrush(accentColor ?? SystemColors.HighlightColor);
-            Resources["AccentContrastBrush"] = new SolidColorBrush(accentContrastColor ?? SystemColors.HighlightTextColor);
+            Background = Brushes.White;
+            Foreground = Brushes.Black;
+        }
+
+        /// <summary>
+        /// The close button closes a dialog; the application's main window, the plug-in's, handles
+        /// the button itself.
+        /// </summary>
+        public override void OnApplyTemplate()
+        {
+            base.OnApplyTemplate();
+            if (GetTemplateChild("PART_CloseButton") is ButtonBase closeButton)
+            {
+                closeButton.Click += (s, e) =>
+                {
+                    if (Application.Current?.MainWindow != this)
+                    {
+                        Close();
+                    }
+                };
+            }
         }
     }
 }

@@ -1,5 +1,4 @@
 // Stand-in for the installer host's feature data (Xeam.VisualInstaller.Data): the MSI features found by detection.
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 
@@ -19,8 +18,6 @@ namespace Xeam.VisualInstaller.Data
         public string Title { get; }
 
         public bool IsSelected { get; set; }
-
-        public List<FeatureItem> Children { get; } = new List<FeatureItem>();
     }
 
     /// <summary>

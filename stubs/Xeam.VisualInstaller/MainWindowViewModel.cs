@@ -4,8 +4,10 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows;
 using System.Windows.Interop;
+using System.Windows.Threading;
 using System.Xml.Linq;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using Xeam.VisualInstaller.Data;
@@ -62,6 +64,7 @@ namespace Xeam.VisualInstaller
     {
         private readonly MainWindowViewModel mainViewModel;
         private readonly List<IBootstrapperPage> pages = new List<IBootstrapperPage>();
+        private readonly HashSet<IBootstrapperPage> initialized = new HashSet<IBootstrapperPage>();
         private string[] sequence = new string[0];
         private IBootstrapperPage current;
 
@@ -71,11 +74,11 @@ namespace Xeam.VisualInstaller
         }
 
         /// <summary>
-        /// Initializes a page the host imported and makes it available by name.
+        /// Makes a page the host imported available by name; it is initialized once detection is
+        /// done, before it is first shown or run unattended.
         /// </summary>
         public void Register(IBootstrapperPage page)
         {
-            page.Initialize(mainViewModel);
             page.LocalizedPageName = mainViewModel.LocalizationReader.GetString(page.LocalizedPageNameId);
             pages.Add(page);
         }
@@ -100,11 +103,7 @@ namespace Xeam.VisualInstaller
             {
                 mainViewModel.Model.Logger.Log($"No page named {pageName}.", LogType.Error);
             }
-            else if (Prepare(page))
-            {
-                Show(page);
-            }
-            else
+            else if (!TryShow(page))
             {
                 ShowFrom(Array.IndexOf(sequence, pageName) + 1);
             }
@@ -126,6 +125,7 @@ namespace Xeam.VisualInstaller
             sequence = pageNames;
             foreach (IBootstrapperPage page in sequence.Select(n => pages.FirstOrDefault(p => p.PageName == n)).Where(p => p != null))
             {
+                InitializeOnce(page);
                 if (!(silent ? page.OnSilentInstall() : page.OnPassiveInstall()))
                 {
                     return false;
@@ -140,22 +140,36 @@ namespace Xeam.VisualInstaller
             for (int i = Math.Max(index, 0); i < sequence.Length; i++)
             {
                 IBootstrapperPage page = pages.FirstOrDefault(p => p.PageName == sequence[i]);
-                if (page != null && Prepare(page))
+                if (page != null && TryShow(page))
                 {
-                    Show(page);
                     return;
                 }
             }
         }
 
         /// <summary>
-        /// Initializes the page again, so it reads the state of the run as it is now, and asks it
-        /// whether it wants to be shown.
+        /// Shows the page when it wants to be shown. True when the walk ends here: the page is
+        /// shown, or it moved on by itself (e.g. planned from OnBeforeShowPage).
         /// </summary>
-        private bool Prepare(IBootstrapperPage page)
+        private bool TryShow(IBootstrapperPage page)
         {
-            page.Initialize(mainViewModel);
-            return page.OnBeforeShowPage();
+            IBootstrapperPage before = current;
+            InitializeOnce(page);
+            if (page.OnBeforeShowPage())
+            {
+                Show(page);
+                return true;
+            }
+
+            return current != before;
+        }
+
+        private void InitializeOnce(IBootstrapperPage page)
+        {
+            if (initialized.Add(page))
+            {
+                page.Initialize(mainViewModel);
+            }
         }
 
         private void Show(IBootstrapperPage page)
@@ -171,10 +185,17 @@ namespace Xeam.VisualInstaller
     public class MainWindowViewModel : INotifyPropertyChanged
     {
         private const string BundleDataFile = "BootstrapperApplicationData.xml";
+        private const string ProgressPageName = "Progress";
         private readonly Dictionary<string, string> bundleVariables = new Dictionary<string, string>();
+
+        /// <summary>
+        /// Set while no plan or apply runs.
+        /// </summary>
+        private readonly ManualResetEventSlim applyDone = new ManualResetEventSlim(true);
         private FrameworkElement currentPage;
         private bool isInstalled;
         private bool isNewerVersionInstalled;
+        private Display display = Display.Full;
 
         public MainWindowViewModel(BootstrapperApplication bootstrapper, Window mainWindow, BootstrapperModel model)
         {
@@ -187,11 +208,13 @@ namespace Xeam.VisualInstaller
             Bootstrapper.DetectBegin += (s, e) => isInstalled = e.Installed;
             Bootstrapper.DetectRelatedBundle += (s, e) => isNewerVersionInstalled |= e.Operation == RelatedOperation.Downgrade;
             Bootstrapper.DetectPackageComplete += Bootstrapper_DetectPackageComplete;
-            Bootstrapper.DetectMsiFeature += (s, e) => FeatureModel.Features.Add(new FeatureItem(e.FeatureId, e.State == FeatureState.Local));
+            Bootstrapper.DetectMsiFeature += (s, e) => MainWindow.Dispatcher.Invoke(() => FeatureModel.Features.Add(new FeatureItem(e.FeatureId, e.State == FeatureState.Local)));
             Bootstrapper.PlanMsiFeature += (s, e) => e.State = FeatureModel.IsSelected(e.FeatureId, e.State == FeatureState.Local) ? FeatureState.Local : FeatureState.Absent;
             Bootstrapper.DetectComplete += (s, e) => MainWindow.Dispatcher.Invoke(Start);
             Bootstrapper.PlanComplete += Bootstrapper_PlanComplete;
-            Bootstrapper.Progress += (s, e) => e.Result = Canceled ? Result.Cancel : e.Result;
+            Bootstrapper.Progress += (s, e) => e.Result = StopsEngine ? Result.Cancel : e.Result;
+            Bootstrapper.CachePackageComplete += (s, e) => e.Result = StopsEngine ? Result.Cancel : e.Result;
+            Bootstrapper.ExecutePackageComplete += (s, e) => e.Result = StopsEngine ? Result.Cancel : e.Result;
             Bootstrapper.Error += Bootstrapper_Error;
             Bootstrapper.ApplyComplete += Bootstrapper_ApplyComplete;
         }
@@ -218,6 +241,11 @@ namespace Xeam.VisualInstaller
 
         public bool Canceled { get; internal set; }
 
+        /// <summary>
+        /// Set while the user is asked whether to cancel the running apply.
+        /// </summary>
+        internal bool IsConfirmingCancel { get; set; }
+
         public bool IsFeatureSelectionEnabled => FeatureModel.Features.Count > 0;
 
         /// <summary>
@@ -239,6 +267,15 @@ namespace Xeam.VisualInstaller
         private bool HasEngine => Bootstrapper.Engine != null;
 
         /// <summary>
+        /// The engine is answered Cancel once the run is canceled, but not while the user is asked.
+        /// </summary>
+        private bool StopsEngine => Canceled && !IsConfirmingCancel;
+
+        private bool IsSilent => display == Display.None || display == Display.Embedded;
+
+        private bool IsUnattended => IsSilent || display == Display.Passive;
+
+        /// <summary>
         /// Picks the mode from the launch action and what detection found, then shows the pages
         /// of that mode, or runs them unattended when the command asks for no UI.
         /// </summary>
@@ -257,7 +294,7 @@ namespace Xeam.VisualInstaller
             }
             else if (isInstalled)
             {
-                InstallationMode = StatusInfo.BurnAction == LaunchAction.Uninstall ? InstallationMode.Uninstall : InstallationMode.Maintenance;
+                InstallationMode = InstallationMode.Maintenance;
                 sequence = "Maintenance";
             }
             else
@@ -267,12 +304,18 @@ namespace Xeam.VisualInstaller
             }
 
             Model.Configuration.UI.PageSequences.TryGetValue(sequence, out string[] pageNames);
-            Display display = HasEngine ? Bootstrapper.Command.Display : Display.Full;
-            if (display == Display.None || display == Display.Embedded || display == Display.Passive)
+            display = HasEngine ? Bootstrapper.Command.Display : Display.Full;
+            if (IsUnattended)
             {
-                if (PageStateMachine.RunUnattended(pageNames ?? new string[0], display != Display.Passive))
+                // The pages before the progress page run unattended; after the apply, the finish
+                // page does.
+                if (PageStateMachine.RunUnattended((pageNames ?? new string[0]).TakeWhile(n => n != ProgressPageName).ToArray(), IsSilent))
                 {
                     PlanAction(StatusInfo.BurnAction);
+                }
+                else
+                {
+                    End();
                 }
 
                 return;
@@ -283,7 +326,8 @@ namespace Xeam.VisualInstaller
 
         /// <summary>
         /// Asks the user to confirm when askUser is set; a confirmed cancel makes the engine stop at
-        /// its next progress report. Returns whether the run is canceled.
+        /// its next callback, or ends the setup when no apply runs. Returns whether the run is
+        /// canceled.
         /// </summary>
         public bool RequestCancel(bool askUser = true)
         {
@@ -293,7 +337,21 @@ namespace Xeam.VisualInstaller
             }
 
             Canceled = true;
+            if (askUser && applyDone.IsSet)
+            {
+                End();
+            }
+
             return true;
+        }
+
+        /// <summary>
+        /// Returns once no plan or apply runs, so that the host quits the engine with the run's
+        /// result.
+        /// </summary>
+        public void WaitForApplyComplete()
+        {
+            applyDone.Wait();
         }
 
         public string ReadVariableFromBundle(string name)
@@ -321,19 +379,24 @@ namespace Xeam.VisualInstaller
         }
 
         /// <summary>
-        /// Asks the engine to plan the action (apply follows when planning completes) and shows the
-        /// progress page.
+        /// Takes the mode the action stands for, asks the engine to plan the action (apply follows
+        /// when planning completes) and shows the progress page.
         /// </summary>
         public void PlanAction(LaunchAction action)
         {
             Model.Logger.Log($"Planning {action}.");
             StatusInfo.BurnAction = action;
+            InstallationMode = action == LaunchAction.Install ? InstallationMode.Install
+                : action == LaunchAction.Uninstall ? InstallationMode.Uninstall
+                : action == LaunchAction.Repair ? InstallationMode.Repair
+                : InstallationMode;
             if (HasEngine)
             {
+                applyDone.Reset();
                 Bootstrapper.Engine.Plan(action);
             }
 
-            PageStateMachine.SetPage("Progress", Transition);
+            PageStateMachine.SetPage(ProgressPageName, Transition);
         }
 
         private void Bootstrapper_DetectPackageComplete(object sender, DetectPackageCompleteEventArgs e)
@@ -350,7 +413,7 @@ namespace Xeam.VisualInstaller
 
         private void Bootstrapper_PlanComplete(object sender, PlanCompleteEventArgs e)
         {
-            if (e.Status >= 0 && !Canceled)
+            if (e.Status >= 0 && !StopsEngine)
             {
                 MainWindow.Dispatcher.Invoke(() => Bootstrapper.Engine.Apply(new WindowInteropHelper(MainWindow).Handle));
             }
@@ -369,7 +432,7 @@ namespace Xeam.VisualInstaller
             }
 
             StatusInfo.FinalResult.PackageId = e.PackageId;
-            e.Result = Canceled ? Result.Cancel : Result.None;
+            e.Result = StopsEngine ? Result.Cancel : Result.None;
         }
 
         private void Bootstrapper_ApplyComplete(object sender, ApplyCompleteEventArgs e)
@@ -378,15 +441,36 @@ namespace Xeam.VisualInstaller
         }
 
         /// <summary>
-        /// Records the result and shows the finish page, or the error page on failure.
+        /// Records the engine's result and shows the finish page (a canceled run has its titles), or
+        /// the error page on a failure; an unattended run has the page run unattended, then ends.
         /// </summary>
         private void Finish(int status, string packageId)
         {
             StatusInfo.FinalResult.ErrorCode = status;
             StatusInfo.FinalResult.PackageId = packageId;
-            StatusInfo.FinalResult.Result = Canceled ? InstallationResult.Canceled : status >= 0 ? InstallationResult.Success : InstallationResult.Failed;
-            bool failed = StatusInfo.FinalResult.Result == InstallationResult.Failed;
-            MainWindow.Dispatcher.Invoke(() => PageStateMachine.SetPage(failed ? "FinishError" : "Finish", Transition));
+            StatusInfo.FinalResult.Result = status >= 0 ? InstallationResult.Success : InstallationResult.Failed;
+            string page = StatusInfo.FinalResult.Result == InstallationResult.Failed && !Canceled ? "FinishError" : "Finish";
+            MainWindow.Dispatcher.BeginInvoke((Action)(() =>
+            {
+                if (IsUnattended)
+                {
+                    PageStateMachine.RunUnattended(new[] { page }, IsSilent);
+                    End();
+                }
+                else
+                {
+                    PageStateMachine.SetPage(page, Transition);
+                }
+            }));
+            applyDone.Set();
+        }
+
+        /// <summary>
+        /// Ends the setup: the window's dispatcher stops, and with it the host's run.
+        /// </summary>
+        private void End()
+        {
+            MainWindow.Dispatcher.BeginInvokeShutdown(DispatcherPriority.Normal);
         }
 
         /// <summary>

@@ -118,7 +118,7 @@ namespace Xeam.VisualInstaller
         public InstallWelcomePageViewModel(MainWindowViewModel mainWindowViewModel)
             : base(mainWindowViewModel)
         {
-            InstallDir = ReadVariableFromBundle(InstallFolderVariable);
+            ValidateInstallDir();
         }
 
         public string ButtonPreviousText
@@ -127,18 +127,20 @@ namespace Xeam.VisualInstaller
             set { SetValue(() => ButtonPreviousText, value); }
         }
 
+        /// <summary>
+        /// The bundle's install folder, so every page that shows it shows the same one.
+        /// </summary>
         public string InstallDir
         {
             get
             {
-                return GetValue(() => InstallDir);
+                return ReadVariableFromBundle(InstallFolderVariable);
             }
             set
             {
-                SetValue(() => InstallDir, value);
-                PathValidationError = LittleHelpers.IsValidInstallPath(value, Environment.GetFolderPath(Environment.SpecialFolder.Windows))
-                    ? string.Empty
-                    : LocalizationReader.GetString("ErrorMessage_InvalidPath");
+                WriteVariableToBundle(InstallFolderVariable, value);
+                OnPropertyChanged(nameof(InstallDir));
+                ValidateInstallDir();
             }
         }
 
@@ -149,12 +151,18 @@ namespace Xeam.VisualInstaller
         }
 
         /// <summary>
-        /// Hands the install folder to the bundle and plans the install.
+        /// Plans the install into the bundle's install folder.
         /// </summary>
         public void LaunchInstallation()
         {
-            WriteVariableToBundle(InstallFolderVariable, InstallDir);
             MainWindowViewModel.PlanAction(LaunchAction.Install);
+        }
+
+        private void ValidateInstallDir()
+        {
+            PathValidationError = LittleHelpers.IsValidInstallPath(InstallDir, Environment.GetFolderPath(Environment.SpecialFolder.Windows))
+                ? string.Empty
+                : LocalizationReader.GetString("ErrorMessage_InvalidPath");
         }
     }
 
@@ -179,12 +187,26 @@ namespace Xeam.VisualInstaller
         public FinishPageViewModel(MainWindowViewModel mainWindowViewModel)
             : base(mainWindowViewModel)
         {
+            if (mainWindowViewModel.Canceled)
+            {
+                Title = LocalizationReader.GetString("FinishPage_SetupCanceledTitle");
+            }
         }
 
         public string Subtitle
         {
             get { return GetValue(() => Subtitle); }
             set { SetValue(() => Subtitle, value); }
+        }
+
+        /// <summary>
+        /// Marks the run canceled before the window closes, as the window's own closing of the
+        /// finish page does, so that the closing finds the page's work done.
+        /// </summary>
+        protected override void Close()
+        {
+            MainWindowViewModel.RequestCancel(false);
+            base.Close();
         }
     }
 
@@ -232,10 +254,7 @@ namespace Xeam.VisualInstaller
         public PathSelectionPageViewModel(MainWindowViewModel mainWindowViewModel)
             : base(mainWindowViewModel)
         {
-            InstallCommand = new RelayCommand(p => LaunchInstallation());
         }
-
-        public ICommand InstallCommand { get; }
     }
 
     /// <summary>
@@ -256,16 +275,17 @@ namespace Xeam.VisualInstaller
             private set { SetValue(() => Progress, value); }
         }
 
+        /// <summary>
+        /// The window asks for confirmation while closing a canceled run; the engine is told only
+        /// after Yes, and when the user keeps the window open, the run goes on.
+        /// </summary>
         protected override void Close()
         {
-            // The window asks for confirmation while closing; when the user keeps it open, the run
-            // goes on.
-            MainWindowViewModel.RequestCancel(false);
+            MainWindowViewModel.IsConfirmingCancel = true;
+            MainWindowViewModel.Canceled = true;
             base.Close();
-            if (MainWindowViewModel.MainWindow.IsVisible)
-            {
-                MainWindowViewModel.Canceled = false;
-            }
+            MainWindowViewModel.Canceled = !MainWindowViewModel.MainWindow.IsVisible;
+            MainWindowViewModel.IsConfirmingCancel = false;
         }
     }
 
@@ -289,11 +309,14 @@ namespace Xeam.VisualInstaller
     {
         private static readonly Version MinimumWindowsVersion = new Version(6, 1);
 
+        /// <summary>
+        /// The check runs from the window's dispatcher, so its result reaches the page that has
+        /// just subscribed to PropertyChanged.
+        /// </summary>
         public SystemValidationPageViewModel(MainWindowViewModel mainWindowViewModel)
             : base(mainWindowViewModel)
         {
-            RefreshCommand = new RelayCommand(p => Validate());
-            Validate();
+            mainWindowViewModel.MainWindow.Dispatcher.BeginInvoke((Action)Validate);
         }
 
         public string ButtonCancelText
@@ -313,8 +336,6 @@ namespace Xeam.VisualInstaller
             get { return GetValue(() => RefreshButtonEnabled); }
             private set { SetValue(() => RefreshButtonEnabled, value); }
         }
-
-        public ICommand RefreshCommand { get; }
 
         private void Validate()
         {

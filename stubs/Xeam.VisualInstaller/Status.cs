@@ -18,14 +18,12 @@ namespace Xeam.VisualInstaller.Status
     }
 
     /// <summary>
-    /// Outcome of the apply phase.
+    /// Outcome of the apply phase, from the engine's status.
     /// </summary>
     public enum InstallationResult
     {
-        Unknown,
         Success,
-        Failed,
-        Canceled
+        Failed
     }
 
     /// <summary>

@@ -22,13 +22,12 @@ namespace Xeam.VisualInstaller.Utilities
     public class Logger
     {
         private readonly object sync = new object();
+        private readonly string logFile;
 
         public Logger(string logFile)
         {
-            LogFile = logFile;
+            this.logFile = logFile;
         }
-
-        public string LogFile { get; }
 
         public void Log(string message)
         {
@@ -43,7 +42,7 @@ namespace Xeam.VisualInstaller.Utilities
             {
                 try
                 {
-                    File.AppendAllText(LogFile, line + Environment.NewLine);
+                    File.AppendAllText(logFile, line + Environment.NewLine);
                 }
                 catch (IOException)
                 {
