@@ -208,18 +208,27 @@ namespace Xeam.VisualInstaller
             Bootstrapper.DetectBegin += (s, e) => isInstalled = e.Installed;
             Bootstrapper.DetectRelatedBundle += (s, e) => isNewerVersionInstalled |= e.Operation == RelatedOperation.Downgrade;
             Bootstrapper.DetectPackageComplete += Bootstrapper_DetectPackageComplete;
-            Bootstrapper.DetectMsiFeature += (s, e) => MainWindow.Dispatcher.Invoke(() => FeatureModel.Features.Add(new FeatureItem(e.FeatureId, e.State == FeatureState.Local)));
+            // A fresh install starts with every feature checked; an installed bundle with those it has.
+            Bootstrapper.DetectMsiFeature += (s, e) => MainWindow.Dispatcher.Invoke(() => FeatureModel.Features.Add(new FeatureItem(e.FeatureId, !isInstalled || e.State == FeatureState.Local)));
             Bootstrapper.PlanMsiFeature += (s, e) => e.State = FeatureModel.IsSelected(e.FeatureId, e.State == FeatureState.Local) ? FeatureState.Local : FeatureState.Absent;
             Bootstrapper.DetectComplete += (s, e) => MainWindow.Dispatcher.Invoke(Start);
             Bootstrapper.PlanComplete += Bootstrapper_PlanComplete;
             Bootstrapper.Progress += (s, e) => e.Result = StopsEngine ? Result.Cancel : e.Result;
             Bootstrapper.CachePackageComplete += (s, e) => e.Result = StopsEngine ? Result.Cancel : e.Result;
             Bootstrapper.ExecutePackageComplete += (s, e) => e.Result = StopsEngine ? Result.Cancel : e.Result;
+            Bootstrapper.CacheAcquireProgress += (s, e) => e.Result = StopsEngine ? Result.Cancel : e.Result;
+            Bootstrapper.ExecuteProgress += (s, e) => e.Result = StopsEngine ? Result.Cancel : e.Result;
             Bootstrapper.Error += Bootstrapper_Error;
             Bootstrapper.ApplyComplete += Bootstrapper_ApplyComplete;
+            MainWindow.Closing += MainWindow_Closing;
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>
+        /// Raised with the name of each bundle variable a page writes, so that every page showing it follows.
+        /// </summary>
+        internal event Action<string> VariableWritten;
 
         public BootstrapperApplication Bootstrapper { get; }
 
@@ -308,8 +317,9 @@ namespace Xeam.VisualInstaller
             if (IsUnattended)
             {
                 // The pages before the progress page run unattended; after the apply, the finish
-                // page does.
-                if (PageStateMachine.RunUnattended((pageNames ?? new string[0]).TakeWhile(n => n != ProgressPageName).ToArray(), IsSilent))
+                // page does. A sequence without a progress page plans nothing.
+                string[] beforeProgress = (pageNames ?? new string[0]).TakeWhile(n => n != ProgressPageName).ToArray();
+                if (PageStateMachine.RunUnattended(beforeProgress, IsSilent) && pageNames?.Contains(ProgressPageName) == true)
                 {
                     PlanAction(StatusInfo.BurnAction);
                 }
@@ -376,6 +386,7 @@ namespace Xeam.VisualInstaller
             }
 
             bundleVariables[name] = value;
+            VariableWritten?.Invoke(name);
         }
 
         /// <summary>
@@ -397,6 +408,19 @@ namespace Xeam.VisualInstaller
             }
 
             PageStateMachine.SetPage(ProgressPageName, Transition);
+        }
+
+        /// <summary>
+        /// The window hands on a close (Alt+F4, the system menu) when no cancel is underway. On the
+        /// progress page it runs as the page's close button: the question, and Cancel after Yes.
+        /// </summary>
+        private void MainWindow_Closing(object sender, CancelEventArgs e)
+        {
+            if (CurrentPage?.DataContext is ProgressPageViewModel progress)
+            {
+                e.Cancel = true;
+                MainWindow.Dispatcher.BeginInvoke((Action)(() => progress.CloseCommand.Execute(null)));
+            }
         }
 
         private void Bootstrapper_DetectPackageComplete(object sender, DetectPackageCompleteEventArgs e)

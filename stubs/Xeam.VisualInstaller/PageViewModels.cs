@@ -119,6 +119,14 @@ namespace Xeam.VisualInstaller
             : base(mainWindowViewModel)
         {
             ValidateInstallDir();
+            mainWindowViewModel.VariableWritten += name =>
+            {
+                if (name == InstallFolderVariable)
+                {
+                    OnPropertyChanged(nameof(InstallDir));
+                    ValidateInstallDir();
+                }
+            };
         }
 
         public string ButtonPreviousText
@@ -128,7 +136,8 @@ namespace Xeam.VisualInstaller
         }
 
         /// <summary>
-        /// The bundle's install folder, so every page that shows it shows the same one.
+        /// The bundle's install folder, so every page that shows it shows the same one and checks
+        /// it when any page changes it.
         /// </summary>
         public string InstallDir
         {
@@ -139,8 +148,6 @@ namespace Xeam.VisualInstaller
             set
             {
                 WriteVariableToBundle(InstallFolderVariable, value);
-                OnPropertyChanged(nameof(InstallDir));
-                ValidateInstallDir();
             }
         }
 

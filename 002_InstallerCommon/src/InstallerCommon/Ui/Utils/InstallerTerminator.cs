@@ -19,7 +19,7 @@ namespace InstallerCommon.Ui.Utils
         /// (both formatted with <paramref name="displayName"/> as {0}) in a message box owned by the setup window,
         /// then marks the run canceled (so the engine stops at its next callback) and closes the setup by ending
         /// its UI thread's dispatcher (the host's run then ends). Closing the window instead would run the window's
-        /// cancel prompts. A run that Burn started without UI (display None or Embedded) only logs the message.
+        /// cancel prompts. A run that Burn started without questions (display None, Embedded or Passive) only logs the message.
         /// Runs on the window's thread whichever thread calls it.
         /// </summary>
         public static void ShowMessageAndTerminate(MainWindowViewModel mainVm, string displayName, string messageKey, string titleKey)
@@ -32,7 +32,7 @@ namespace InstallerCommon.Ui.Utils
                 string title = Format(reader.GetString(titleKey), displayName);
                 mainVm.Model.Logger.Log($"The setup stops: {message}", LogType.Error);
 
-                if (!IsSilent(mainVm))
+                if (!IsUnattended(mainVm))
                 {
                     MessageBoxDialog.Show(window, title, message, reader.GetString(LocalizationConstants.MessageBox_OK), null);
                 }
@@ -56,10 +56,10 @@ namespace InstallerCommon.Ui.Utils
             }
         }
 
-        private static bool IsSilent(MainWindowViewModel mainVm)
+        private static bool IsUnattended(MainWindowViewModel mainVm)
         {
             Display? display = mainVm.Bootstrapper?.Command.Display;
-            return display == Display.None || display == Display.Embedded;
+            return display == Display.None || display == Display.Embedded || display == Display.Passive;
         }
 
         /// <summary>
