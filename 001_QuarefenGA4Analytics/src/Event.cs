@@ -37,11 +37,10 @@ namespace Quarefen.GA4Analytics
         
         public Event AddParameter(string name, object value)
         {
-            // Null values and anything past the 25th parameter are dropped silently, so parameters
-            // added later lose out to earlier ones.
-            if (Parameters.Count < MAX_EVENT_PARAMETERS && value != null)
+            // Null values, a name already set and anything past the 25th parameter are dropped
+            // silently, so parameters added later lose out to earlier ones.
+            if (Parameters.Count < MAX_EVENT_PARAMETERS && value != null && !Parameters.ContainsKey(name))
             {
-                // Dictionary.Add throws on a duplicate name.
                 Parameters.Add(name, value);
             }
             return this;

@@ -76,6 +76,11 @@ namespace Quarefen.GA4Analytics.Tests
             Event full = analytics.CreateEvent("full", many);
             Assert.Equal(25, full.Parameters.Count);
             Assert.Equal(new[] { "engagement_time_msec", "session_id" }, full.Parameters.Keys.Skip(23));
+
+            // A caller's session name is kept, not added twice.
+            Event own = analytics.CreateEvent("own", new Dictionary<string, object> { ["session_id"] = 42L });
+            Assert.Equal(42L, own.Parameters["session_id"]);
+            Assert.Equal(4, own.Parameters.Count);
         }
 
         [Fact]

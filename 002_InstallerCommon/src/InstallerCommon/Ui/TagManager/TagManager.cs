@@ -24,6 +24,8 @@ namespace InstallerCommon.Ui.TagManager
     {
         TagManagerProxy tagManager;
         private string jsonFile;
+        private string jsFile;
+        private string metadataFile;
         private string lockFile;
         private bool disposed;
         Logger logger;
@@ -92,7 +94,8 @@ namespace InstallerCommon.Ui.TagManager
         }
 
         /// <summary>
-        /// Repeated calls do nothing; only the file paths set by a successful Init are deleted.
+        /// Repeated calls do nothing; the files that Init's download was given are deleted, also
+        /// when it failed.
         /// </summary>
         protected void Dispose(bool disposing)
         {
@@ -106,6 +109,16 @@ namespace InstallerCommon.Ui.TagManager
                 if (!String.IsNullOrWhiteSpace(jsonFile))
                 {
                     DeleteFileSafely(jsonFile);
+                }
+
+                if (!String.IsNullOrWhiteSpace(jsFile))
+                {
+                    DeleteFileSafely(jsFile);
+                }
+
+                if (!String.IsNullOrWhiteSpace(metadataFile))
+                {
+                    DeleteFileSafely(metadataFile);
                 }
 
                 if (!String.IsNullOrWhiteSpace(lockFile))
@@ -125,6 +138,8 @@ namespace InstallerCommon.Ui.TagManager
             var js = Path.Combine(tempPath, Path.GetRandomFileName());
             var metadata = Path.Combine(tempPath, Path.GetRandomFileName());
             var lockFile = Path.Combine(tempPath, Path.GetRandomFileName());
+            // Kept before the download, so Dispose removes what it wrote even when it fails.
+            (jsonFile, jsFile, metadataFile, this.lockFile) = (json, js, metadata, lockFile);
 
             var config = new DownloaderConfiguration(InstallerConfiguration.TagManagerDomain, containerId, json, js, metadata, -1, lockFile);
             TagManagerLogger tmLogger = CreateTagManagerLogger(logger);
